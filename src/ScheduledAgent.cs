@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Linq;
-using Microsoft.Phone.Info;
 using System.Globalization;
 
 namespace BAMAgent
