@@ -103,7 +103,7 @@ namespace BAMAgent
                 // Afterwards, generated TileImg* images whose file name appears in no active
                 // tile's URI are deleted, which keeps isolated storage from growing with images of
                 // unpinned tiles.
-                string[] BackImageFileNames = IsolatedStorageFile.GetUserStoreForApplication().GetFileNames("/Shared/ShellContent/TileImg*");
+                string[] BackImageFileNames = IsolatedStorageFile.GetUserStoreForApplication().GetFileNames("Shared/ShellContent/TileImg*");
                 foreach (string fileName in BackImageFileNames)
                 {
                     bool bFound = false;

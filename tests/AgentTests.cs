@@ -8,6 +8,22 @@ namespace BAMAgent.Tests
 	public class AgentTests
 	{
 		[Fact]
+		public void RunsTheDailyPassOnceADayAndCompletesEitherWay()
+		{
+			Phone.Reset();
+			Phone.Lay(Phone.Settings(), new AccountOperation[0]);
+			ScheduledAgent.bAllBAMDataLoaded = false;
+
+			Assert.True(Phone.Invoke().IsCompleted);
+			Assert.True(ScheduledAgent.bAllBAMDataLoaded);
+			Assert.Equal(Phone.Today, IsolatedStorageSettings.ApplicationSettings["LastAgentProcessingDate"]);
+
+			ScheduledAgent.bAllBAMDataLoaded = false;
+			Assert.True(Phone.Invoke().IsCompleted);
+			Assert.False(ScheduledAgent.bAllBAMDataLoaded);
+		}
+
+		[Fact]
 		public void LoadsTheSavedDataAsTheAgentDoes()
 		{
 			Phone.Reset();
