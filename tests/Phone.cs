@@ -123,10 +123,13 @@ namespace BAMAgent.Tests
 			return Agent;
 		}
 
+		/// <summary>
+		/// The text that the WriteableBitmap stand-in wrote for a tile picture, with one kind of line end.
+		/// </summary>
 		public static string Picture(string file)
 		{
 			using (StreamReader Reader = new StreamReader(IsolatedStorageFile.GetUserStoreForApplication().OpenFile("Shared/ShellContent/" + file, FileMode.Open)))
-				return Reader.ReadToEnd();
+				return Reader.ReadToEnd().Replace("\r\n", "\n");
 		}
 	}
 }
