@@ -32,6 +32,9 @@ namespace BAMAgent.Tests
 			return Phone.Operation<AccountOperation>(description, amount, Today.AddDays(days));
 		}
 
+		/// <summary>
+		/// Processes the report, over the pending operations when it names no other source.
+		/// </summary>
 		static string Found(Report report)
 		{
 			report.FilterOnPendingOperations |= !(report.FilterOnForthcomingOperations || report.FilterOnEstimatedOperations || report.FilterOnPeriodicImputed || report.FilterOnPeriodicEstimated);
