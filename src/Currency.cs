@@ -60,7 +60,10 @@ namespace BAMAgent
 		}
 		public Currency Copy()
 		{
-			return new Currency(Code, Name, Symbol);
+			Currency NewCurrency = new Currency(Code, Name, Symbol);
+			foreach (KeyValuePair<string, double> Rate in Rates)
+				NewCurrency.Rates.Add(Rate.Key, Rate.Value);
+			return NewCurrency;
 		}
 
 		public double GetRate(Currency Targetedcurrency, bool bDownloadFromWeb)
@@ -152,7 +155,7 @@ namespace BAMAgent
         {"MVR",		"Rufiyaa",                                   "MVR"},
         {"MXN",		"Mexican Peso",                               "$"},
         {"MYR",		"Malaysian Ringgit",                         "RM"},
-        {"NIO",     "Nigerian Naira",                            "N"},
+        {"NGN",     "Nigerian Naira",                            "N"},
         {"NIO",		"Nicaraguan Cordoba Oro",                     "C$"},
         {"NOK",		"Norwegian Krone",                           "kr"},
         {"NPR",		"Nepalese Rupees",                          "NPR"},

@@ -248,7 +248,7 @@ namespace BAMAgent
                                         &&
                                         (FilterOnPeriodicImputed || FilterOnPeriodicEstimated || operation._CreationDate <= CalculatedEndDate)
                                         &&
-                                        (!FilterOnMinAmount || (operation._Amount >= FilterMinAmount && (!FilterOnMaxAmount || operation._Amount <= FilterMaxAmount)))
+                                        (!FilterOnMinAmount || operation._Amount >= FilterMinAmount) && (!FilterOnMaxAmount || operation._Amount <= FilterMaxAmount)
                                         &&
                                         (!FilterOnPost || operation._Post.ID == FilterPost.ID)
                                         &&
@@ -275,7 +275,7 @@ namespace BAMAgent
                                         &&
                                         (FilterOnPeriodicImputed || FilterOnPeriodicEstimated || operation.ProcessingDate <= CalculatedEndDate)
                                         &&
-                                        (!FilterOnMinAmount || (operation._Amount >= FilterMinAmount && (!FilterOnMaxAmount || operation._Amount <= FilterMaxAmount)))
+                                        (!FilterOnMinAmount || operation._Amount >= FilterMinAmount) && (!FilterOnMaxAmount || operation._Amount <= FilterMaxAmount)
                                         &&
                                         (!FilterOnPost || operation._Post.ID == FilterPost.ID)
                                         &&

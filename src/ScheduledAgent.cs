@@ -132,8 +132,10 @@ namespace BAMAgent
             try
             {
                 Uri BackImageFileUri = new Uri("", UriKind.Relative);
+                // Rendered on the dispatcher, as WriteableBitmap and TextBlock need the UI thread;
+                // the update posted below sees the URI.
                 if (ListOperationsToRemind.Count > 0)
-                    BackImageFileUri = CreateRemindedOperationsTileBack();
+                    Deployment.Current.Dispatcher.BeginInvoke(() => { BackImageFileUri = CreateRemindedOperationsTileBack(); });
 
                 ShellTile AppTile = ShellTile.ActiveTiles.First();
                 // Tile updates are posted to the UI dispatcher, so they run after this method
@@ -256,23 +258,26 @@ namespace BAMAgent
                         }
                         else
                         {
-                            // When the helper returns "" for an empty list, the URI equals the
-                            // bare folder path; the check below catches this.
-                            BackImageFileUri = new Uri("isostore:/Shared/ShellContent/" + CreateUpcomingOperationsTileBack(GlobalSettings.AccountUpcomingTransactionTileMode, BankAcoount.SelectableName + "_Upcoming",
-                                                        BankAcoount.ListUpcomingPeriodicOperations.Cast<AccountOperation>().OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
+                            // Rendered on the dispatcher, as WriteableBitmap and TextBlock need the
+                            // UI thread. When the helper returns "" for an empty list, the URI equals
+                            // the bare folder path; the check in the update posted below catches this.
+                            Deployment.Current.Dispatcher.BeginInvoke(() =>
+                            {
+                                BackImageFileUri = new Uri("isostore:/Shared/ShellContent/" + CreateUpcomingOperationsTileBack(GlobalSettings.AccountUpcomingTransactionTileMode, BankAcoount.SelectableName + "_Upcoming",
+                                                            BankAcoount.ListUpcomingPeriodicOperations.Cast<AccountOperation>().OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
+                            });
                         }
                         break;
                 }
 
-                if (BackImageFileUri == null || BackImageFileUri.OriginalString == "isostore:/Shared/ShellContent/")
-                {
-                    // Fallback background: an empty one for a positive amount, a warning one for
-                    // zero or negative amounts.
-                    BackImageFileUri = new Uri( (TileAmount > 0) ? "/TileBkgEmpty.png" : "/TileBkgWarning.png", UriKind.Relative);
-                }
-
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
+                    if (BackImageFileUri == null || BackImageFileUri.OriginalString == "isostore:/Shared/ShellContent/")
+                    {
+                        // Fallback background: an empty one for a positive amount, a warning one for
+                        // zero or negative amounts.
+                        BackImageFileUri = new Uri( (TileAmount > 0) ? "/TileBkgEmpty.png" : "/TileBkgWarning.png", UriKind.Relative);
+                    }
                     tile.Update(new StandardTileData
                     {
                         BackContent = GlobalSettings.bAddBalanceAmountInTiles ? backcontent : "",
@@ -290,7 +295,7 @@ namespace BAMAgent
         /// with their amounts, 2: the captions of the first five transactions. </param>
         /// <param name="TileImageFile"> New Tile filename without ext (to be appended) </param>
         /// <param name="List"> The transactions to show </param>
-        /// <returns>the name of the tile file with its extension but without any path, or "" if the list is empty </returns>
+        /// <returns>the name of the tile file with its extension but without any path, or "" if the list is empty or the picture could not be written </returns>
         public static string CreateUpcomingOperationsTileBack(int ContentMode, string TileImageFile, IEnumerable<AccountOperation> List)
         {
             
@@ -399,16 +404,14 @@ namespace BAMAgent
                         bitMap.SaveJpeg(stream, 173, 173, 0, 100);
                 }
             }
-            catch { }
+            catch { return ""; }
 
-            // If rendering fails, the name is still returned, with the extension added only when
-            // the failure came after that step, so the tile may point at a missing or stale file.
             return TileImageFile;
         }
       
         /// <summary>
         /// Called only when at least one reminded operation exists; List.First() would otherwise
-        /// throw and the URI would be returned without a file.
+        /// throw, and a failure returns the empty URI that clears the back picture.
         /// </summary>
         public static Uri CreateRemindedOperationsTileBack()
         {
@@ -513,7 +516,7 @@ namespace BAMAgent
                         bitMap.SaveJpeg(stream, 173, 173, 0, 100);
                 }
             }
-            catch { }
+            catch { return new Uri("", UriKind.Relative); }
 
             return new Uri("isostore:/Shared/ShellContent/ReminderOperations.png", UriKind.Absolute);
         }
@@ -696,8 +699,9 @@ namespace BAMAgent
             
             // NotifyComplete is reached whether or not the daily work ran; InvokeBAMAgentTask
             // swallows most failures internally, but an exception escaping it would skip this
-            // call.
-            NotifyComplete();
+            // call. It is posted behind the tile updates, as the phone may end the agent once it
+            // is called.
+            Deployment.Current.Dispatcher.BeginInvoke(() => NotifyComplete());
         }
 
         #region Serialization data and Deserialization data functions

@@ -212,10 +212,10 @@ namespace BAMAgent
             get
             {
                 // An empty description falls back to the post name or the payee name, depending on
-                // the setting; _Post or _Party must be non-null on that path.
+                // the setting; without a post, the payee name is used, so _Party must be non-null.
                 if (_Description == "")
                 {
-                    if (!ScheduledAgent.GlobalSettings.UsePayeeAsOperationTitle)
+                    if (!ScheduledAgent.GlobalSettings.UsePayeeAsOperationTitle && _Post != null)
                         return _Post.Name;
                     else
                         return _Party.Name;
@@ -619,7 +619,7 @@ namespace BAMAgent
 
         public PeriodicOperation Copy()
         {
-            return new PeriodicOperation(this.IsPayment, this._Description, this.Comment, this._Amount, this.Currency, this._Post, this.Paymenttype, this.bForecastOperation, this.PeriodicityType, this.PeriodicityFrequence) { CreationItemDate=this.CreationItemDate, _CreationDate = DateTime.Now, ProcessingDate = this.ProcessingDate,WasPeriodic=WasPeriodic, BudgetID = BudgetID, BudgetName = BudgetName,_Party=_Party.Copy() };
+            return new PeriodicOperation(this.IsPayment, this._Description, this.Comment, this._Amount, this.Currency, this._Post, this.Paymenttype, this.bForecastOperation, this.PeriodicityType, this.PeriodicityFrequence) { CreationItemDate=this.CreationItemDate, _CreationDate = DateTime.Now, ProcessingDate = this.ProcessingDate,WasPeriodic=WasPeriodic, BudgetID = BudgetID, BudgetName = BudgetName,_Party=_Party.Copy(), bTransfertToPendingList = bTransfertToPendingList, bPeriodicyEndDate = bPeriodicyEndDate, PeriodicyEndDate = PeriodicyEndDate, Reminder = Reminder, LocationLatitude = LocationLatitude, LocationLongitude = LocationLongitude };
         }
 
         public static bool ProcessUpcomingPeriodicOperations(ObservableCollection<AccountOperation> ListIncomingOperations, DateTime ProjectionDate, bool bNeedToUpdatePeriodicOperation,bool bCheckOnlyOperationsToRemind)
@@ -639,10 +639,10 @@ namespace BAMAgent
 
                 DateTime inscriptiondate;
                 
-                // Forecast operations are projected from their next date after today, not from
-                // their stored ProcessingDate.
-                if (itempotentialoperation.bForecastOperation) // for forecast operation, get next processing date (in monthly, it reset the day to the day of the CreationDate
-                    inscriptiondate = itempotentialoperation.GetNextProcessingDate(DateTime.Now.Date);
+                // Forecast operations, whose stored ProcessingDate is never moved on, are projected
+                // from their first date on or after today, stepped from that stored date.
+                if (itempotentialoperation.bForecastOperation) // for forecast operation, get next processing date from today on
+                    for (inscriptiondate = itempotentialoperation.ProcessingDate; inscriptiondate < DateTime.Now.Date; inscriptiondate = itempotentialoperation.GetNextProcessingDate(inscriptiondate)) { }
                 else
                     inscriptiondate = itempotentialoperation.ProcessingDate;
 

@@ -136,7 +136,7 @@ namespace BAMAgent.Tests
 			ScheduledAgent.GlobalSettings = Phone.Settings();
 			ScheduledAgent.PhoneCurrentCurrency = Phone.Usd();
 			PeriodicOperation Rent = Weekly(Phone.Operation<PeriodicOperation>("Rent", 800, Today.AddDays(-1)));
-			PeriodicOperation Plan = Weekly(Phone.Operation<PeriodicOperation>("Plan", 50, Today.AddDays(-30)));
+			PeriodicOperation Plan = Weekly(Phone.Operation<PeriodicOperation>("Plan", 50, Today.AddDays(-28)));
 			Plan.bForecastOperation = true;
 			ScheduledAgent.ListPeriodicTransactions = new ListBAMObjects<PeriodicOperation> { Rent, Plan };
 			ObservableCollection<AccountOperation> Projected = new ObservableCollection<AccountOperation>();
@@ -144,9 +144,9 @@ namespace BAMAgent.Tests
 			Assert.False(PeriodicOperation.ProcessUpcomingPeriodicOperations(Projected, Today.AddDays(-1), true, false));
 			Assert.Empty(Projected);
 			// Without updating, the stored date stays and the projections are locked; a forecast
-			// operation is projected from its next date after today.
+			// operation is projected from its first date on or after today, on its own weekday.
 			Assert.True(PeriodicOperation.ProcessUpcomingPeriodicOperations(Projected, Today.AddDays(7), false, false));
-			Assert.Equal("Rent-1 Rent6 Plan7", Dates(Projected));
+			Assert.Equal("Rent-1 Rent6 Plan0 Plan7", Dates(Projected));
 			Assert.All(Projected, Operation => Assert.False(Operation.bDeletable || Operation.bUpdatable));
 			Assert.Equal(Today.AddDays(-1), Rent.ProcessingDate);
 		}
@@ -181,12 +181,12 @@ namespace BAMAgent.Tests
 			ScheduledAgent.GlobalSettings.RemindedTransactionTileMode = 1;
 			ScheduledAgent.ListOperationsToRemind = new ListBAMObjects<AccountOperation> { Phone.Operation<AccountOperation>("B", 2, Today), Phone.Operation<AccountOperation>("A", 1, Today.AddDays(-1)), Phone.Operation<AccountOperation>("C", 3, Today.AddDays(1)) };
 
-			ScheduledAgent.CreateRemindedOperationsTileBack();
+			Phone.OnDispatcher(ScheduledAgent.CreateRemindedOperationsTileBack);
 			Assert.Equal("background #FFFF0000\n0 Reminder !\n59 - A\n  $1.00\n\n\n103 - B\n  $2.00\n\n\n150   ...\n", Phone.Picture("ReminderOperations.png"));
 
 			ScheduledAgent.GlobalSettings.RemindedTransactionTileMode = 2;
 			ScheduledAgent.ListOperationsToRemind.RemoveAt(1);
-			ScheduledAgent.CreateRemindedOperationsTileBack();
+			Phone.OnDispatcher(ScheduledAgent.CreateRemindedOperationsTileBack);
 			Assert.Equal("background #FF0000FF\n0 Reminder\n37 - B\n59 - C\n", Phone.Picture("ReminderOperations.png"));
 		}
 
@@ -214,16 +214,16 @@ namespace BAMAgent.Tests
 			Phone.Reset();
 			AccountOperation[] Operations = "ABCDEF".Select(Letter => Phone.Operation<AccountOperation>(Letter.ToString(), Letter - 'A' + 1, Today)).ToArray();
 
-			Assert.Equal("Up.png", ScheduledAgent.CreateUpcomingOperationsTileBack(1, "Up", Operations.Take(3)));
+			Assert.Equal("Up.png", Phone.OnDispatcher(() => ScheduledAgent.CreateUpcomingOperationsTileBack(1, "Up", Operations.Take(3))));
 			Assert.Equal("background #FF0000FF\n0 Upcoming\n59 - A\n  $1.00\n\n\n103 - B\n  $2.00\n\n\n150   ...\n", Phone.Picture("Up.png"));
-			Assert.Equal("Up.png", ScheduledAgent.CreateUpcomingOperationsTileBack(2, "Up", Operations));
+			Assert.Equal("Up.png", Phone.OnDispatcher(() => ScheduledAgent.CreateUpcomingOperationsTileBack(2, "Up", Operations)));
 			Assert.Equal("background #FF0000FF\n0 Upcoming\n37 - A\n59 - B\n81 - C\n103 - D\n125 - E\n150   ...\n", Phone.Picture("Up.png"));
 
 			CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-			ScheduledAgent.CreateUpcomingOperationsTileBack(2, "Up", Operations.Take(1));
+			Phone.OnDispatcher(() => ScheduledAgent.CreateUpcomingOperationsTileBack(2, "Up", Operations.Take(1)));
 			Assert.Equal("background #FF0000FF\n0 A venir\n37 - A\n", Phone.Picture("Up.png"));
 
-			Assert.Equal("", ScheduledAgent.CreateUpcomingOperationsTileBack(0, "Empty", new AccountOperation[0]));
+			Assert.Equal("", Phone.OnDispatcher(() => ScheduledAgent.CreateUpcomingOperationsTileBack(0, "Empty", new AccountOperation[0])));
 			Assert.False(IsolatedStorageFile.GetUserStoreForApplication().FileExists("Shared/ShellContent/Empty.png"));
 		}
 
@@ -262,6 +262,7 @@ namespace BAMAgent.Tests
 			ShellTile Unknown = Phone.Pin(AccountTile(Guid.NewGuid(), 0, "Unknown"));
 			ScheduledAgent.UpdateAccounListTile(Nothing);
 			ScheduledAgent.UpdateAccounListTile(Unknown);
+			Deployment.Current.Dispatcher.Run();
 			ScheduledAgent.GlobalSettings.bAddBalanceAmountInTiles = false;
 			Checking.ListUpcomingPeriodicOperations.Add(Phone.Operation<AccountOperation>("Rent", 800, Today));
 			ShellTile Upcoming = Phone.Pin(AccountTile(Phone.CheckingId, 3, "Checking"));

@@ -81,7 +81,7 @@ namespace BAMAgent.Tests
 			ScheduledAgent.ListPendingTransactions = new ListBAMObjects<AccountOperation> { Operation("Paid", 9, -1), Operation("Hotel", 100, 5), Guess };
 
 			Assert.Equal("Rent Hotel Guess", Found(new Report { FilterOnForthcomingOperations = true }));
-			Assert.Equal("Guess Plan Plan Plan Plan", Found(new Report { FilterOnEstimatedOperations = true }));
+			Assert.Equal("Guess Plan Plan Plan Plan Plan", Found(new Report { FilterOnEstimatedOperations = true }));
 			Assert.Equal("Rent", Found(new Report { FilterOnPeriodicImputed = true }));
 			Assert.Equal("Rent Plan", Found(new Report { FilterOnPeriodicImputed = true, FilterOnPeriodicEstimated = true, SearchMaxDelay = 0 }));
 			Assert.Equal("Plan", Found(new Report { FilterOnPeriodicImputed = true, FilterOnPeriodicEstimated = true, FilterOnFreqType = true, FilterPeriodicityType = (int)OperationPeriodicity.Weekly }));
@@ -115,6 +115,8 @@ namespace BAMAgent.Tests
 			Assert.Equal("Rent", Found(new Report { FilterOnDeposits = false }));
 			Assert.Equal("Salary", Found(new Report { FilterOnMinAmount = true, FilterMinAmount = 1000 }));
 			Assert.Equal("", Found(new Report { FilterOnMinAmount = true, FilterMinAmount = 1000, FilterOnMaxAmount = true, FilterMaxAmount = 1500 }));
+			Assert.Equal("Rent", Found(new Report { FilterOnMaxAmount = true, FilterMaxAmount = 1500 }));
+			Assert.Equal("Rent", Found(new Report { FilterOnMaxAmount = true, FilterMaxAmount = 1500, bUseCreationDateToFilter = true }));
 			Assert.Equal("Rent Salary", Found(new Report { FilterOnMinDateNone = false, FilterOnMinDateDate = true, SearchMinDate = Today.AddDays(-5) }));
 			Assert.Equal("Salary", Found(new Report { FilterOnMinDateNone = false, FilterOnMinDateDate = true, SearchMinDate = Today.AddDays(-5), bUseCreationDateToFilter = true }));
 			Assert.Equal("", Found(new Report { FilterMaxDateDate = true, SearchMaxDate = Today.AddDays(-2) }));
@@ -135,6 +137,7 @@ namespace BAMAgent.Tests
 			AccountOperation Rent = new AccountOperation(true, "", "note", 12.5, Phone.Usd(), new Post { ID = "HOUSING", Name = "Housing", TargetBudgetID = "HOME" }, Delayed, false) { Reminder = true };
 			Assert.Equal(Today.AddDays(3), Rent.ProcessingDate);
 			Assert.Equal("Housing", Rent.ListItemCaption);
+			Assert.Equal("Unknown", new AccountOperation(true, "", null, 5, Phone.Usd(), null, Delayed, false).ListItemCaption);
 			Assert.Equal("$12.50", Rent.FormatedAmount);
 			Assert.Equal("Home", Rent.TargetBudget.Name);
 			ScheduledAgent.GlobalSettings.UsePayeeAsOperationTitle = true;
@@ -154,11 +157,12 @@ namespace BAMAgent.Tests
 			Assert.True(RentCopy.Reminder);
 			Assert.Same(Rent._Party, RentCopy._Party);
 
-			PeriodicOperation Bill = new PeriodicOperation(true, "Bill", "", 30, Phone.Usd(), null, Delayed, false, (int)OperationPeriodicity.Weekly, 2);
+			PeriodicOperation Bill = new PeriodicOperation(true, "Bill", "", 30, Phone.Usd(), null, Delayed, false, (int)OperationPeriodicity.Weekly, 2) { bTransfertToPendingList = false, bPeriodicyEndDate = true, PeriodicyEndDate = Today, Reminder = true, LocationLatitude = 1, LocationLongitude = 2 };
 			Assert.Equal(Today.AddDays(3).AddMonths(1), Bill.ProcessingDate);
 			PeriodicOperation BillCopy = Bill.Copy();
 			Assert.Equal(Bill.ProcessingDate, BillCopy.ProcessingDate);
 			Assert.Equal(new[] { (int)OperationPeriodicity.Weekly, 2 }, new[] { BillCopy.PeriodicityType, BillCopy.PeriodicityFrequence });
+			Assert.Equal(new object[] { false, true, Today, true, 1.0, 2.0 }, new object[] { BillCopy.bTransfertToPendingList, BillCopy.bPeriodicyEndDate, BillCopy.PeriodicyEndDate, BillCopy.Reminder, BillCopy.LocationLatitude, BillCopy.LocationLongitude });
 			Assert.NotSame(Bill._Party, BillCopy._Party);
 
 			Rent.AddInPendingList();
@@ -180,7 +184,8 @@ namespace BAMAgent.Tests
 			Assert.Equal(1.1, Eur.GetRate(Phone.Usd(), false));
 			Currency EurCopy = Eur.Copy();
 			Assert.Equal("EUR", EurCopy.ID);
-			Assert.Empty(EurCopy.Rates);
+			Assert.Equal(1.1, EurCopy.GetRate(Phone.Usd(), false));
+			Assert.Equal("NGN", Currency.AllCurrencies[Enumerable.Range(0, Currency.AllCurrencies.GetLength(0)).Single(Row => Currency.AllCurrencies[Row, 1] == "Nigerian Naira"), 0]);
 
 			Party.ListParties = new ListBAMObjects<Party>();
 			Party Bob = Party.Lookup("Bob Smith", true);

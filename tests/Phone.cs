@@ -124,6 +124,17 @@ namespace BAMAgent.Tests
 		}
 
 		/// <summary>
+		/// Makes the call on the dispatcher, where the agent renders its tile pictures.
+		/// </summary>
+		public static T OnDispatcher<T>(Func<T> call)
+		{
+			T Result = default(T);
+			Deployment.Current.Dispatcher.BeginInvoke(() => Result = call());
+			Deployment.Current.Dispatcher.Run();
+			return Result;
+		}
+
+		/// <summary>
 		/// The text that the WriteableBitmap stand-in wrote for a tile picture, with one kind of line end.
 		/// </summary>
 		public static string Picture(string file)

@@ -1,6 +1,7 @@
 // Stand-ins for the phone's Silverlight UI classes that the agent calls, System.Windows and below. The
 // dispatcher queues what it is given, and the phone stand-in runs the queue in order after the agent
-// returns, as the UI thread would. The UI elements only hold what the agent sets; nothing is drawn (see
+// returns, as the UI thread would; OnUIThread tells whether that queue is running, and NotifyComplete
+// empties it. The UI elements only hold what the agent sets; nothing is drawn (see
 // WriteableBitmap). Application's UnhandledException is there for the agent to subscribe to.
 using System;
 using System.Collections.Generic;
@@ -9,7 +10,9 @@ namespace System.Windows
 {
 	public class Dispatcher
 	{
-		readonly Queue<Action> Queued = new Queue<Action>();
+		internal readonly Queue<Action> Queued = new Queue<Action>();
+
+		internal bool OnUIThread { get; private set; }
 
 		public void BeginInvoke(Action action)
 		{
@@ -18,8 +21,16 @@ namespace System.Windows
 
 		internal void Run()
 		{
-			while (Queued.Count > 0)
-				Queued.Dequeue()();
+			OnUIThread = true;
+			try
+			{
+				while (Queued.Count > 0)
+					Queued.Dequeue()();
+			}
+			finally
+			{
+				OnUIThread = false;
+			}
 		}
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for the phone's WriteableBitmap: no renderer is rebuilt. Render keeps what it is given, and
 // SaveJpeg writes, in place of JPEG pixels, the picture as plain text: the background colour, then each
-// text block's top margin and text, so that a tile picture can be read.
+// text block's top margin and text, so that a tile picture can be read. As on the phone, it can only be
+// made on the UI thread, here while the dispatcher's queue runs.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -15,6 +16,8 @@ namespace System.Windows.Media.Imaging
 
 		public WriteableBitmap(int pixelWidth, int pixelHeight)
 		{
+			if (!Deployment.Current.Dispatcher.OnUIThread)
+				throw new UnauthorizedAccessException("Invalid cross-thread access.");
 		}
 
 		public void Render(UIElement element, object transform)
