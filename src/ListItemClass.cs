@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Threading;
 using System.Windows;
 using System.Xml.Serialization;
 #if SILVERLIGHT
@@ -15,7 +14,6 @@ namespace BAMAgent
 	{
 		public string ID { get; set; }
 		public Guid idkey = Guid.NewGuid();
-		private PropertyChangedEventHandler _PropertyChanged;
 		/// <summary>
 		/// those boolean are defined here in order to increase speed while filtering the collections
 		/// </summary>
@@ -40,46 +38,20 @@ namespace BAMAgent
 			SelectableName = DisplayName;
 			this.ID = idkey.ToString();
 		}
-		public event PropertyChangedEventHandler PropertyChanged
-		{
-			add
-			{
-				PropertyChangedEventHandler expected = _PropertyChanged;
-				PropertyChangedEventHandler initial;
-				do
-				{
-					initial = expected;
-					PropertyChangedEventHandler result = (PropertyChangedEventHandler)Delegate.Combine(initial, value);
-					expected = Interlocked.CompareExchange(ref _PropertyChanged, result, initial);
-				}
-				while (expected != initial);
-			}
-			remove
-			{
-				PropertyChangedEventHandler expected = _PropertyChanged;
-				PropertyChangedEventHandler initial;
-				do
-				{
-					initial = expected;
-					PropertyChangedEventHandler result = (PropertyChangedEventHandler)Delegate.Remove(initial, value);
-					expected = Interlocked.CompareExchange(ref _PropertyChanged, result, initial);
-				}
-				while (expected != initial);
-			}
-		}
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		public void NotifyPropertyChanged(string info)
 		{
-			if (_PropertyChanged != null)
+			if (PropertyChanged != null)
 			{
-				_PropertyChanged(this, new PropertyChangedEventArgs(info));
+				PropertyChanged(this, new PropertyChangedEventArgs(info));
 			}
 		}
 		public void NotifyNewOperationHandler(object sender, PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName != null && _PropertyChanged != null)
+			if (e.PropertyName != null && PropertyChanged != null)
 			{
-				_PropertyChanged(this, new PropertyChangedEventArgs(e.PropertyName));
+				PropertyChanged(this, new PropertyChangedEventArgs(e.PropertyName));
 			}
 		}
 		[DoNotSerialize]
