@@ -56,7 +56,7 @@ namespace BAMAgent
         public Guid FilterAccountid;                // guid
         public bool FilterOnPeriodicImputed;        // depending of pending
         public bool FilterOnPeriodicEstimated;
-        public int FilterPeriodicityType = 2;
+        public int FilterPeriodicityType = (int)OperationPeriodicity.Monthly;
         public int FilterPeriodicityFreq = 1;
         public bool FilterOnFreqType;
         public bool FilterOnPost;

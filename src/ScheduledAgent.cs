@@ -200,7 +200,7 @@ namespace BAMAgent
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
                             TileBackImageFile = CreateUpcomingOperationsTileBack(GlobalSettings.UpcomingTransactionTileMode, "TileImgUpcomingOperations",
-                                                                                  Report.UpcomingOperations.QueryResult.Cast<AccountOperation>().OrderBy(UpcomingOperation =>UpcomingOperation.ProcessingDate));
+                                                                                  Report.UpcomingOperations.QueryResult.OrderBy(UpcomingOperation =>UpcomingOperation.ProcessingDate));
                         });
                         break;
                 }
@@ -264,7 +264,7 @@ namespace BAMAgent
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                             {
                                 BackImageFileUri = new Uri("isostore:/Shared/ShellContent/" + CreateUpcomingOperationsTileBack(GlobalSettings.AccountUpcomingTransactionTileMode, BankAcoount.SelectableName + "_Upcoming",
-                                                            BankAcoount.ListUpcomingPeriodicOperations.Cast<AccountOperation>().OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
+                                                            BankAcoount.ListUpcomingPeriodicOperations.OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
                             });
                         }
                         break;
@@ -427,7 +427,7 @@ namespace BAMAgent
                 if (RefCulture.Name.StartsWith("es")) sOperations = "Recordatorio";
                 if (RefCulture.Name.StartsWith("it")) sOperations = "Promemoria";
 
-                IEnumerable<AccountOperation> List = ListOperationsToRemind.Cast<AccountOperation>().OrderBy(OperationToRemind => OperationToRemind.ProcessingDate); 
+                IEnumerable<AccountOperation> List = ListOperationsToRemind.OrderBy(OperationToRemind => OperationToRemind.ProcessingDate); 
                 IEnumerable<AccountOperation> enm = List;
 
                 TextBlock OperationsTitle = new TextBlock();

@@ -109,7 +109,7 @@ namespace BAMAgent
                 // GlobalSettings is set as a side effect; on a successful read the returned object
                 // is the same instance.
                 ScheduledAgent.GlobalSettings=(BAMSettings)SilverlightSerializer.Deserialize(stream, null);
-                obj = (object)ScheduledAgent.GlobalSettings;
+                obj = ScheduledAgent.GlobalSettings;
             }
             catch
             {
@@ -400,8 +400,6 @@ namespace BAMAgent
         public void AddItem(T item)
         {
             Add(item);
-
-            ListItemClass listitem = (ListItemClass)(object)item;
         }
 
         public bool Deserialize(bool bUseSingleFile)
@@ -437,8 +435,6 @@ namespace BAMAgent
 
         public bool Deserialize(string folder,string filenameWithExt)
         {
-            bool IsXML = filenameWithExt.ToUpper().EndsWith(".XML");
-
             ListBAMObjects<T> l = null;
             Stream stream=null;
 
@@ -611,7 +607,7 @@ namespace BAMAgent
         {
             // A new periodic operation starts one month after the processing date the base
             // constructor worked out.
-            ProcessingDate = ProcessingDate= ProcessingDate.AddMonths(1);
+            ProcessingDate = ProcessingDate.AddMonths(1);
             PeriodicityType = periodtype;
             PeriodicityFrequence = periodfreq;
 
@@ -704,7 +700,7 @@ namespace BAMAgent
                     NextProcessingDate = NextProcessingDate.AddDays(PeriodicityFrequence);
                     break;
                 case (int)OperationPeriodicity.Weekly:
-                    NextProcessingDate = NextProcessingDate.AddDays((int)(PeriodicityFrequence * 7));
+                    NextProcessingDate = NextProcessingDate.AddDays(PeriodicityFrequence * 7);
                     break;
                 case (int)OperationPeriodicity.Monthly:
                     // AddMonths caps the day at the month's length, and later steps continue from
