@@ -233,28 +233,28 @@ namespace BAMAgent
                 string AccountID = TileParams[2].Split(new char[] { '=' })[1];
                 int TileContent = int.Parse(TileParams[3].Split(new char[] { '=' })[1]);
                 string TileAccountName = TileParams[4].Split(new char[] { '=' })[1];
-                BAMAccount BankAcoount = BAMAccount.LookUpAccount(new Guid(AccountID), false);
-                if (BankAcoount == null) return;
+                BAMAccount BankAccount = BAMAccount.LookUpAccount(new Guid(AccountID), false);
+                if (BankAccount == null) return;
 
                 switch (TileContent)
                 {
                     case 0:
-                        TileAmount = BankAcoount.BalanceValue;
-                        backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAcoount.Currency.Symbol);
+                        TileAmount = BankAccount.BalanceValue;
+                        backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAccount.Currency.Symbol);
                         break;
                     case 1:
-                        TileAmount = BankAcoount.ImmediateBalance;
-                        backcontent =  TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAcoount.Currency.Symbol);
+                        TileAmount = BankAccount.ImmediateBalance;
+                        backcontent =  TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAccount.Currency.Symbol);
                         break;
                     case 2:
-                        TileAmount = BankAcoount.DeferredBalance;
-                        backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAcoount.Currency.Symbol);
+                        TileAmount = BankAccount.DeferredBalance;
+                        backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAccount.Currency.Symbol);
                         break;
                     case 3:
-                        TileAmount = BankAcoount.BalanceAtSpecificDate;
+                        TileAmount = BankAccount.BalanceAtSpecificDate;
                         if (GlobalSettings.AccountUpcomingTransactionTileMode == 3)
                         {
-                            backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAcoount.Currency.Symbol);
+                            backcontent = TileAccountName + "\r\n\r\n" + GetFormatedAmount(TileAmount, BankAccount.Currency.Symbol);
                         }
                         else
                         {
@@ -263,8 +263,8 @@ namespace BAMAgent
                             // the bare folder path; the check in the update posted below catches this.
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                             {
-                                BackImageFileUri = new Uri("isostore:/Shared/ShellContent/" + CreateUpcomingOperationsTileBack(GlobalSettings.AccountUpcomingTransactionTileMode, BankAcoount.SelectableName + "_Upcoming",
-                                                            BankAcoount.ListUpcomingPeriodicOperations.OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
+                                BackImageFileUri = new Uri("isostore:/Shared/ShellContent/" + CreateUpcomingOperationsTileBack(GlobalSettings.AccountUpcomingTransactionTileMode, BankAccount.SelectableName + "_Upcoming",
+                                                            BankAccount.ListUpcomingPeriodicOperations.OrderBy(UpcomingOperation => UpcomingOperation.ProcessingDate)), UriKind.Absolute);
                             });
                         }
                         break;
@@ -706,7 +706,7 @@ namespace BAMAgent
 
         #region Serialization data and Deserialization data functions
         /// <summary>
-        /// The order is required, per the original note: settings first, then accounts, so pending
+        /// The order is required, as the note below says: settings first, then accounts, so pending
         /// and periodic transactions and currencies load after the data they may refer to; the
         /// upcoming filter is built last from the loaded lists.
         /// </summary>
